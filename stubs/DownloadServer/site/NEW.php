@@ -1,0 +1,1 @@
+2.0|2026-12-14|AdiIRC-2.0.exe|new version
