@@ -49,6 +49,7 @@ namespace Tests
 			info.EnvironmentVariables["http_proxy"] = proxy;
 			Process updater = Process.Start(info);
 			Assert.True(updater.WaitForExit(60000), "the updater's window did not close by itself");
+			Assert.Equal(0, updater.ExitCode);
 		}
 
 		[Fact]
@@ -60,7 +61,7 @@ namespace Tests
 			File.WriteAllBytes(Path.Combine(site, "AdiIRC-2.0.exe"), served);
 			string client = Path.Combine(work, "adiirc-running");
 			File.Copy("/bin/sleep", client);
-			Process running = Process.Start(client, "300");
+			Process running = Process.Start(new ProcessStartInfo(client, "300") { UseShellExecute = false });
 
 			RunUpdater();
 
