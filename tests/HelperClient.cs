@@ -84,7 +84,7 @@ namespace Tests
 			{
 				while (true)
 				{
-					int index = lines.FindIndex(from, line => line.StartsWith(text, StringComparison.Ordinal));
+					int index = Find(text, from);
 					if (index >= 0)
 						return index;
 					TimeSpan left = end - DateTime.Now;
@@ -96,7 +96,8 @@ namespace Tests
 
 		public static string Line(int index) { lock (lines) return lines[index]; }
 		public static int Count { get { lock (lines) return lines.Count; } }
-		public static bool Holds(string text, int from) { lock (lines) return lines.FindIndex(from, line => line.StartsWith(text, StringComparison.Ordinal)) >= 0; }
+		public static bool Holds(string text, int from) { lock (lines) return Find(text, from) >= 0; }
+		static int Find(string text, int from) { return lines.FindIndex(from, line => line.StartsWith(text, StringComparison.Ordinal)); }
 	}
 
 	/// <summary>Records what the helper reports for one account, with the account's name.</summary>
@@ -137,10 +138,7 @@ namespace Tests
 			int stale;
 			while (Controller.Ready.TryTake(out stale)) { }
 			Log.Clear();
-			string folder = AppDomain.CurrentDomain.BaseDirectory;
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "IMHelper.exe") + "\" " + Controller.Port + " \"" + (plugins ?? folder) + "\"");
-			info.UseShellExecute = false;
-			Process = Process.Start(info);
+			Process = Process.Start(UpdateTests.MonoStartInfo("IMHelper.exe", Controller.Port + " \"" + (plugins ?? AppDomain.CurrentDomain.BaseDirectory) + "\"", null));
 			Assert.True(Controller.Ready.TryTake(out Port, 20000), "the helper did not report its port");
 			Factory = (IIMInteropFactory)Activator.GetObject(typeof(IIMInteropFactory), "tcp://127.0.0.1:" + Port + "/IMHelperFactory.rem");
 		}

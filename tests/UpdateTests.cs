@@ -34,12 +34,12 @@ namespace Tests
 			Directory.Delete(work, true);
 		}
 
+		/// <summary>A program built beside the tests, run by mono.</summary>
 		internal static ProcessStartInfo MonoStartInfo(string exe, string args, string workingDirectory)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + " " + args);
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" " + args);
 			info.UseShellExecute = false;
 			info.WorkingDirectory = workingDirectory ?? AppDomain.CurrentDomain.BaseDirectory;
-			info.EnvironmentVariables["MONO_IOMAP"] = "all";
 			return info;
 		}
 
@@ -47,6 +47,7 @@ namespace Tests
 		{
 			ProcessStartInfo info = MonoStartInfo("Update.exe", "", work);
 			info.EnvironmentVariables["http_proxy"] = proxy;
+			info.EnvironmentVariables["MONO_IOMAP"] = "all";
 			Process updater = Process.Start(info);
 			Assert.True(updater.WaitForExit(60000), "the updater's window did not close by itself");
 			Assert.Equal(0, updater.ExitCode);
