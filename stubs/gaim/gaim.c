@@ -102,8 +102,8 @@ typedef struct call {
 	enum kind kind;
 	context *ctx;
 	char *s[4];
-	int n;
-	char *icon; /* BLIST: n is the presence, icon_length the icon's */
+	int n; /* BLIST: the presence; TYPING: the state */
+	char *icon; /* BLIST: the icon, icon_length -1 for none */
 	int icon_length;
 	mail *mails; /* EMAILS */
 	struct call *next;
