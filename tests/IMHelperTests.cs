@@ -59,6 +59,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ContextDisposedTwiceIsDestroyedOnce()
+		{
+			Assert.True(Adapter.Init(AppDomain.CurrentDomain.BaseDirectory));
+			AdapterContext twice = new AdapterContext("dave", "d", "prpl-jabber", new IMHelperAccount("dave", AccountType.Jabber));
+			AdapterContext after = new AdapterContext("erin", "e", "prpl-jabber", new IMHelperAccount("erin", AccountType.Jabber));
+			twice.Dispose();
+			twice.Dispose();
+			after.Dispose();
+
+			// The loop thread destroys in order; a second native destroy of the same context would crash.
+			DateTime end = DateTime.Now.AddSeconds(20);
+			while (Record.Exception(() => AdapterContext.GetFromAdapterContext(after)) == null)
+			{
+				Assert.True(DateTime.Now < end, "the queued destroys did not run");
+				System.Threading.Thread.Sleep(50);
+			}
+			Assert.Throws<KeyNotFoundException>(() => AdapterContext.GetFromAdapterContext(twice));
+		}
+
+		[Fact]
 		public void AccountTypesMapToProtocolIds()
 		{
 			Assert.Equal("prpl-oscar", IMHelperAccount.AccountTypeToGaimProtocol(AccountType.AIM));

@@ -22,17 +22,21 @@ namespace IMHelper
 		/// </summary>
 		static Dictionary<IntPtr, AdapterContext> rawPtrToAdapterContext = new Dictionary<IntPtr, AdapterContext>();
 		static Dictionary<AdapterContext, IMHelperAccount> ctxToIMHelperAccount = new Dictionary<AdapterContext, IMHelperAccount>();
+		// Guards both maps: contexts are made on the caller's thread and destroyed on the loop thread.
+		static object mapsLock = new object ();
 
 		public static AdapterContext GetFromPtr (IntPtr raw)
 		{
 			// Throws KeyNotFoundException for a pointer that was never registered or has already
 			// been destroyed.
-			return rawPtrToAdapterContext [raw];
+			lock (mapsLock)
+				return rawPtrToAdapterContext [raw];
 		}
 
 		public static IMHelperAccount GetFromAdapterContext (AdapterContext ctx)
 		{
-			return ctxToIMHelperAccount [ctx];
+			lock (mapsLock)
+				return ctxToIMHelperAccount [ctx];
 		}
 
 		public AdapterContext (string username, string password, string prpl,
@@ -45,8 +49,10 @@ namespace IMHelper
 			// only during that call.
 			Marshal.FreeCoTaskMem (username_raw);
 			Marshal.FreeCoTaskMem (password_raw);
-			rawPtrToAdapterContext[raw] = this;
-			ctxToIMHelperAccount[this] = account;
+			lock (mapsLock) {
+				rawPtrToAdapterContext[raw] = this;
+				ctxToIMHelperAccount[this] = account;
+			}
 			// HandleRef keeps this wrapper from being collected while a native call is using the
 			// pointer.
 			handle = new HandleRef (this, raw);
@@ -208,10 +214,13 @@ namespace IMHelper
 
 		public static void DisconnectAllContexts ()
 		{
-			AdapterContext[] contexts = new AdapterContext[rawPtrToAdapterContext.Values.Count];
+			AdapterContext[] contexts;
 			// Take a snapshot so that changes to the map while disconnects are being queued cannot
 			// break the enumeration.
-			rawPtrToAdapterContext.Values.CopyTo (contexts, 0);
+			lock (mapsLock) {
+				contexts = new AdapterContext[rawPtrToAdapterContext.Values.Count];
+				rawPtrToAdapterContext.Values.CopyTo (contexts, 0);
+			}
 			foreach (AdapterContext ctx in contexts) {
 				ctx.QueueDisconnect ();
 			}
@@ -227,7 +236,7 @@ namespace IMHelper
 		{
 			if (!disposed) {
 				// Destruction is only queued here. The disposed flag is set later, when the worker
-				// runs RealDispose.
+				// runs RealDispose, so a second Dispose before then queues a destroy that does nothing.
 				Adapter.AddQueuedDestroy (this);
 			}
 		}
@@ -239,11 +248,15 @@ namespace IMHelper
 
 		internal void RealDispose ()
 		{
+			if (disposed)
+				return;
 			// Destroy the native context first. Then remove the map entry using the raw pointer
 			// while the handle still holds it, before the handle is zeroed.
 			AdapterContextNativeMethods.adapter_context_destroy (handle);
-			rawPtrToAdapterContext.Remove (handle.Handle);
-			ctxToIMHelperAccount.Remove (this);
+			lock (mapsLock) {
+				rawPtrToAdapterContext.Remove (handle.Handle);
+				ctxToIMHelperAccount.Remove (this);
+			}
 			handle = new HandleRef (this, IntPtr.Zero);
 			disposed = true;
 		}

@@ -101,7 +101,7 @@ namespace IMHelper
 				controller = null;
 			}		
 
-			if (port == 0)
+			if (port == 0 || controller == null)
 				Environment.Exit(0);
 
 			while (running)
@@ -109,7 +109,7 @@ namespace IMHelper
 				Thread.Sleep(100);
 				try
 				{
-					if(controller != null)
+					if(controller != null && !massDisconnect)
 						controller.Ping();
 				}
 				catch

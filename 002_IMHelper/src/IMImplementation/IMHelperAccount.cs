@@ -281,10 +281,12 @@ namespace IMHelper.IMImplementation
 			string iconHash = String.Empty;
 			if (iconData != null)
 			{
-				MD5CryptoServiceProvider md5 
-				    = new MD5CryptoServiceProvider ();
-				byte[] hashBytes = md5.ComputeHash (iconData);
-				iconHash = BitConverter.ToString (hashBytes);
+				using (MD5CryptoServiceProvider md5 
+				    = new MD5CryptoServiceProvider ())
+				{
+					byte[] hashBytes = md5.ComputeHash (iconData);
+					iconHash = BitConverter.ToString (hashBytes);
+				}
 			}
 			
 			// A null icon leaves the cached hash untouched and raises no event, so an icon that is
