@@ -13,8 +13,7 @@ using System.Threading.Tasks;
 using IMInterop;
 using Xunit;
 
-// Tests run one at a time: the helper tests share one controller, and the updater, which ends
-// processes by name, stops looking at the first process that exits while it enumerates them.
+// Tests run one at a time: the helper tests share one controller.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests

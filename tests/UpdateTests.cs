@@ -43,12 +43,17 @@ namespace Tests
 			return info;
 		}
 
-		void RunUpdater()
+		Process StartUpdater(string webProxy)
 		{
 			ProcessStartInfo info = MonoStartInfo("Update.exe", "", work);
-			info.EnvironmentVariables["http_proxy"] = proxy;
+			info.EnvironmentVariables["http_proxy"] = webProxy;
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
-			Process updater = Process.Start(info);
+			return Process.Start(info);
+		}
+
+		void RunUpdater()
+		{
+			Process updater = StartUpdater(proxy);
 			Assert.True(updater.WaitForExit(60000), "the updater's window did not close by itself");
 			Assert.Equal(0, updater.ExitCode);
 		}
@@ -78,6 +83,32 @@ namespace Tests
 
 			RunUpdater();
 
+			Assert.Equal(oldClient, File.ReadAllBytes(Path.Combine(work, "AdiIRC.exe")));
+		}
+
+		[Fact]
+		public void UpdaterKeepsTheOldClientWhenTheDownloadBreaksOff()
+		{
+			TcpListener breaking = new TcpListener(IPAddress.Loopback, 0);
+			breaking.Start();
+			Process updater = StartUpdater("http://127.0.0.1:" + ((IPEndPoint)breaking.LocalEndpoint).Port);
+			foreach (string body in new[] { "2.0|2026-12-14|AdiIRC-2.0.exe|notes", "MZ, the start of the new client" })
+			{
+				Assert.True(breaking.Server.Poll(20000000, SelectMode.SelectRead), "the updater made no request");
+				using (TcpClient client = breaking.AcceptTcpClient())
+				{
+					StreamReader reader = new StreamReader(client.GetStream());
+					while (reader.ReadLine() != "") { }
+					byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " +
+						(body.StartsWith("MZ") ? 5000 : body.Length) + "\r\nConnection: close\r\n\r\n" + body);
+					client.GetStream().Write(reply, 0, reply.Length);
+				}
+			}
+			breaking.Stop();
+
+			// It tells of the failure in a message box that stays open.
+			if (!updater.WaitForExit(3000))
+				updater.Kill();
 			Assert.Equal(oldClient, File.ReadAllBytes(Path.Combine(work, "AdiIRC.exe")));
 		}
 	}

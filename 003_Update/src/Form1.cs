@@ -26,12 +26,16 @@ namespace Update
 
                 foreach (Process proc in procs)
                 {
-                    if (proc.ProcessName.ToLower().StartsWith("adiirc") || proc.ProcessName.ToLower() == "adiirc.vshost")
+                    try
                     {
-                        proc.CloseMainWindow();
-                        proc.Kill();
-                        proc.WaitForExit();
+                        if (proc.ProcessName.ToLower().StartsWith("adiirc") || proc.ProcessName.ToLower() == "adiirc.vshost")
+                        {
+                            proc.CloseMainWindow();
+                            proc.Kill();
+                            proc.WaitForExit();
+                        }
                     }
+                    catch { }
                 }
             }
             catch { }
@@ -52,6 +56,8 @@ namespace Update
 
                     string result = reader.ReadToEnd();
 
+                    reader.Close(); response.Close();
+
                     if (result != "")
                     {
                         string[] sp = result.Split('|');
@@ -59,10 +65,6 @@ namespace Update
                         if (sp.Length == 4)
                         {
 
-                            if (File.Exists(Environment.CurrentDirectory + @"\AdiIRC.exe"))
-                            {
-                                File.Delete(Environment.CurrentDirectory + @"\AdiIRC.exe");
-                            }
                             this.Invoke(new MethodInvoker(() => {
                                 this.progressBar1.PerformStep();
                             }));
@@ -74,18 +76,34 @@ namespace Update
 
                             Stream ReceiveStream = myResponse.GetResponseStream();
 
-                            FileStream fStream = File.Create("AdiIRC.exe");
+                            // The new version is written beside the old one, which is replaced only once
+                            // the download is whole.
+                            FileStream fStream = File.Create("AdiIRC.exe.new");
 
                             byte[] buffer = new byte[1024];
 
                             int bytesRead;
-                            do
+                            try
                             {
-                                bytesRead = ReceiveStream.Read(buffer, 0, buffer.Length);
-                                fStream.Write(buffer, 0, bytesRead);
-                            } while (bytesRead > 0);
+                                do
+                                {
+                                    bytesRead = ReceiveStream.Read(buffer, 0, buffer.Length);
+                                    fStream.Write(buffer, 0, bytesRead);
+                                } while (bytesRead > 0);
 
-                            ReceiveStream.Close(); fStream.Close(); myResponse.Close();
+                                if (myResponse.ContentLength >= 0 && fStream.Length != myResponse.ContentLength)
+                                    throw new IOException("The download ended early.");
+                            }
+                            finally
+                            {
+                                ReceiveStream.Close(); fStream.Close(); myResponse.Close();
+                            }
+
+                            if (File.Exists(Environment.CurrentDirectory + @"\AdiIRC.exe"))
+                            {
+                                File.Delete(Environment.CurrentDirectory + @"\AdiIRC.exe");
+                            }
+                            File.Move("AdiIRC.exe.new", "AdiIRC.exe");
 
                             this.Invoke(new MethodInvoker(() => {
                                 this.progressBar1.PerformStep();
