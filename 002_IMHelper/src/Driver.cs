@@ -109,7 +109,7 @@ namespace IMHelper
 				Thread.Sleep(100);
 				try
 				{
-					if(controller != null && !massDisconnect)
+					if(!massDisconnect)
 						controller.Ping();
 				}
 				catch
