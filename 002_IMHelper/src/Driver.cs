@@ -335,8 +335,7 @@ namespace IMHelper
 
 			long handle = controller.RequestAction(title, primary, secondary, default_action, acts);
 			responseContainer[handle] = info;
-			IntPtr pHandle = new IntPtr(handle);
-			return pHandle;
+			return new IntPtr(handle);
 		}
 
 		public static IntPtr OnRequestFile(IntPtr titlePtr, IntPtr filenamePtr, int savedialog, IntPtr ok_cb, IntPtr cancel_cb, IntPtr user_data)
@@ -468,7 +467,7 @@ namespace IMHelper
 			IntPtr src = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(srcLen);
 			byte[] buf = new byte[srcLen];
 			Array.Copy(System.Text.Encoding.UTF8.GetBytes(text), buf, numBytes);
-			buf[numBytes] = (byte)0;
+			buf[numBytes] = 0;
 			System.Runtime.InteropServices.Marshal.Copy(buf, 0, src, srcLen);
 			return src;
 		}
@@ -493,8 +492,7 @@ namespace IMHelper
 			byte[] arr = new byte[len - 1];
 			Marshal.Copy(p, arr, 0, len - 1);
 
-			string s = System.Text.Encoding.UTF8.GetString(arr);
-			return s;
+			return System.Text.Encoding.UTF8.GetString(arr);
 		}
 	}
 }

@@ -147,7 +147,7 @@ namespace IMHelper.IMImplementation
 				
 		public void OnProgressCallback (string text, int step, int stepCount)
 		{
-			progressCallback (this as IIMAccount, text, step, stepCount);
+			progressCallback (this, text, step, stepCount);
 		}
 		
 		/// <summary>
@@ -168,7 +168,7 @@ namespace IMHelper.IMImplementation
 				Console.Error.WriteLine ("\t{0}", e.StackTrace);
 			}
 		    
-			connectedCallback (this as IIMAccount);
+			connectedCallback (this);
 		}
 		
 		/// <summary>
@@ -177,7 +177,7 @@ namespace IMHelper.IMImplementation
 		/// </summary>
 		public void OnDisconnectedCallback ()
 		{			
-			disconnectedCallback (this as IIMAccount);
+			disconnectedCallback (this);
 			
 			if (sponsorObject != null)
 			{
@@ -187,12 +187,12 @@ namespace IMHelper.IMImplementation
 		
 		public void OnBuddyListFinished ()
 		{
-			buddyListFinished (this as IIMAccount);		
+			buddyListFinished (this);		
 		}
 		
 		public void OnAccountAddRequest (string remoteUser, string id, string alias, string message)
 		{
-			accountRequestAddCallback (this as IIMAccount, remoteUser, id, alias, message);
+			accountRequestAddCallback (this, remoteUser, id, alias, message);
 		}
 		
 		internal void OnTypingNotificationReceived (string name, int status) { EmitTypingNotification (name, status); }
@@ -218,7 +218,7 @@ namespace IMHelper.IMImplementation
 		}
 		
 		internal void OnMessageReceived (string who, string message) { EmitMessageReceived (who, message); }
-		internal void OnConnectionReportDisconnect (string text) {connectionReportDisconnectCallback (this as IIMAccount, text);}
+		internal void OnConnectionReportDisconnect (string text) {connectionReportDisconnectCallback (this, text);}
 		internal void OnNotifyEmail (string subject, string from, string to, string url) 
 		{ EmitNotifyEmail (subject, from, to, url); }
 		internal void OnNotifyEmails (int count, bool detailed, string to, string url) 
@@ -310,7 +310,7 @@ namespace IMHelper.IMImplementation
 		private void EmitBuddyAliasChanged (string name, string serverAlias )
 		{
 			if (BuddyAliasChanged != null)
-				BuddyAliasChanged (this as IIMAccount, name, serverAlias);
+				BuddyAliasChanged (this, name, serverAlias);
 		}
 		private void EmitMessageReceived (string name, string message)
 		{
