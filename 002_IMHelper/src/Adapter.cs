@@ -12,7 +12,7 @@ namespace IMHelper
         [DllImport("libglib-2.0-0.dll")]
         static extern void g_main_loop_run(IntPtr handle);
         [DllImport("libglib-2.0-0.dll")]
-        static extern int g_timeout_add(int timeout, GSourceFunc handle, IntPtr data);
+        static extern int g_timeout_add(int interval, GSourceFunc function, IntPtr data);
  
         /// <summary>
         /// Each delegate handed to native code is also held in a static field so the garbage
@@ -42,7 +42,7 @@ namespace IMHelper
         /// Kept in a static field for the same reason: GLib keeps calling this timeout callback for
         /// the life of the process.
         /// </summary>
-        static GSourceFunc idle_func = null;
+        static GSourceFunc timeout_func = null;
         
          private Adapter ()
         {
@@ -251,16 +251,16 @@ namespace IMHelper
         /// </summary>
         private static void GLibMainLoopThread()
         {
-            IntPtr context = g_main_loop_new (IntPtr.Zero, false);
+            IntPtr loop = g_main_loop_new (IntPtr.Zero, false);
             
-            idle_func = new GSourceFunc (PerformQueuedOperations);
+            timeout_func = new GSourceFunc (PerformQueuedOperations);
         	// Polls the queue every 100 ms, so a queued request can wait up to about a tenth of a
         	// second before it runs.
-        	g_timeout_add(100, idle_func, IntPtr.Zero);
+        	g_timeout_add(100, timeout_func, IntPtr.Zero);
 
             while (true) {
                 try {
-                    g_main_loop_run (context);
+                    g_main_loop_run (loop);
                 } catch (Exception) { 
                 }
             }

@@ -127,9 +127,9 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 			string text = Utf8PtrToString(textPtr);
-			icc.OnProgressCallback(text, step, stepCount);
+			account.OnProgressCallback(text, step, stepCount);
 		}
 		
 		private static void OnConnectionConnected(IntPtr raw)
@@ -138,9 +138,9 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 			
-			icc.OnConnectionCallback();
+			account.OnConnectionCallback();
 		}
 
 		private static void OnConnectionDisconnected(IntPtr raw)
@@ -149,9 +149,9 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 			
-			icc.OnDisconnectedCallback();
+			account.OnDisconnectedCallback();
 		}
 
 		private static void OnBuddyAdded(IntPtr raw, IntPtr whoPtr)
@@ -160,14 +160,14 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 
 			string who = Utf8PtrToString(whoPtr);
 
-			if (icc.Username == who)
+			if (account.Username == who)
 				return;
 			
-			icc.EmitBuddyAdded(who);
+			account.EmitBuddyAdded(who);
 		}
 
 		private static void OnBuddyListUpdate(IntPtr raw, IntPtr namePtr, IntPtr server_aliasPtr, IntPtr groupPtr, IntPtr status_messagePtr, IntPtr present, IntPtr idle, IntPtr icon_data, int icon_data_length)
@@ -176,14 +176,14 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 
 			string name = Utf8PtrToString(namePtr);
 			string group = Utf8PtrToString(groupPtr);
 			string server_alias = Utf8PtrToString(server_aliasPtr);
 			string status_message = Utf8PtrToString(status_messagePtr);
 			
-			if (icc.Username == name)
+			if (account.Username == name)
 				return;
 
 			byte[] arrDest = null;
@@ -194,7 +194,7 @@ namespace IMHelper
 				System.Runtime.InteropServices.Marshal.Copy(icon_data, arrDest, 0, icon_data_length);
 			}
 
-			icc.BuddyUpdate(name, server_alias, group, status_message, (int)present, (int)idle, arrDest);
+			account.BuddyUpdate(name, server_alias, group, status_message, (int)present, (int)idle, arrDest);
 		}
 
 		private static void OnImReceived(IntPtr raw, IntPtr whoPtr, IntPtr textPtr)
@@ -203,15 +203,15 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 			
 			string who = Utf8PtrToString(whoPtr);
 			string text = Utf8PtrToString(textPtr);
 
-			if (icc.Username == who)
+			if (account.Username == who)
 				return;
 
-			icc.OnMessageReceived(who, text);
+			account.OnMessageReceived(who, text);
 		}
 
 		private static void OnTypingNotificationReceived(IntPtr raw, IntPtr whoPtr, int type)
@@ -220,14 +220,14 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 			
 			string who = Utf8PtrToString(whoPtr);
 
-			if (icc.Username == who)
+			if (account.Username == who)
 				return;
 
-			icc.OnTypingNotificationReceived(who, type);
+			account.OnTypingNotificationReceived(who, type);
 		}
 
 		private static void OnAccountRequestAdd(IntPtr raw, IntPtr remoteUserPtr, IntPtr idPtr, IntPtr aliasPtr, IntPtr messagePtr)
@@ -236,43 +236,43 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 			
 			string remoteUser = Utf8PtrToString(remoteUserPtr);
 			string id = Utf8PtrToString(idPtr);
 			string alias = Utf8PtrToString(aliasPtr);
 			string message = Utf8PtrToString(messagePtr);
 
-			if (icc.Username == remoteUser)
+			if (account.Username == remoteUser)
 				return;
 			
-			icc.OnAccountAddRequest(remoteUser, id, alias, message);
+			account.OnAccountAddRequest(remoteUser, id, alias, message);
 		}
 
 		private static void OnNotifyEmails(IntPtr raw, int count, bool detailed, IntPtr subjects, IntPtr froms, IntPtr tos, IntPtr urls)
 		{
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 
 			IntPtr tosPtr = Marshal.ReadIntPtr(tos);
 			string toLine = PtrToString(tosPtr);
 			IntPtr urlsPtr = Marshal.ReadIntPtr(urls);
 			string urlLine = PtrToString(urlsPtr);
 
-			icc.OnNotifyEmails(count, detailed, toLine, urlLine);
+			account.OnNotifyEmails(count, detailed, toLine, urlLine);
 		}
 
 		private static void OnNotifyEmail(IntPtr raw, IntPtr subject, IntPtr from, IntPtr to, IntPtr url)
 		{
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 
 			string subj = Utf8PtrToString(subject);
 			string fromS = Utf8PtrToString(from);
 			string toS = Utf8PtrToString(to);
 			string urlS = Utf8PtrToString(url);
 
-			icc.OnNotifyEmail(subj, fromS, toS, urlS);
+			account.OnNotifyEmail(subj, fromS, toS, urlS);
 		}
 
 		public static void OnBuddyListFinished(IntPtr raw)
@@ -281,8 +281,8 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
-			icc.OnBuddyListFinished();
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
+			account.OnBuddyListFinished();
 		}
 
 		public static void OnConnectionReportDisconnect(IntPtr raw, IntPtr textPtr)
@@ -291,9 +291,9 @@ namespace IMHelper
 				return;
 
 			AdapterContext context = AdapterContext.GetFromPtr(raw);
-			IMHelper.IMImplementation.IMHelperAccount icc = AdapterContext.GetFromAdapterContext(context);
+			IMHelper.IMImplementation.IMHelperAccount account = AdapterContext.GetFromAdapterContext(context);
 			string text = Utf8PtrToString(textPtr);
-			icc.OnConnectionReportDisconnect(text);
+			account.OnConnectionReportDisconnect(text);
 		}
 
 		class ActionResponseInformation
