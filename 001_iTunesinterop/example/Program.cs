@@ -6,7 +6,8 @@ using iTunes.interop;
 namespace Example
 {
 	/// <summary>
-	/// Runs the library's four jobs through its interfaces, on the stand-in player from stubs/Player.
+	/// Shows artwork, an audio CD playlist, the browser window and a conversion through the library's
+	/// interfaces, on the stand-in player from stubs/Player.
 	/// </summary>
 	static class Program
 	{

@@ -5,14 +5,14 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>The jobs between accounts connected in one helper, through the helper process.</summary>
-	public sealed class IMHelperJobsTests : IDisposable
+	/// <summary>What passes between two accounts connected in one helper, through the helper process.</summary>
+	public sealed class IMHelperTwoAccountTests : IDisposable
 	{
 		readonly HelperProcess helper = new HelperProcess();
 		readonly string folder = Path.Combine(Path.GetTempPath(), "imhelper-" + Guid.NewGuid().ToString("N"));
 		IIMAccount alice, bob;
 
-		public IMHelperJobsTests()
+		public IMHelperTwoAccountTests()
 		{
 			Directory.CreateDirectory(folder);
 		}
