@@ -9,7 +9,7 @@ namespace iTunes.interop
 	/// position in the vtable; reordering or inserting members would call the wrong native method.
 	/// </summary>
 	[ComImport]
-	[TypeLibType(4176)]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FHidden)]
 	[Guid("D0A6C1F8-BF3D-4CD8-AC47-FE32BDD17257")]
 	public interface IITArtwork
 	{

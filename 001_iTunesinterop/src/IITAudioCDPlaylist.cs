@@ -9,7 +9,7 @@ namespace iTunes.interop
 	/// album members that follow must stay after them, or calls would land on the wrong slot.
 	/// </summary>
 	[ComImport]
-	[TypeLibType(4176)]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FHidden)]
 	[Guid("CF496DF3-0FED-4D7D-9BD8-529B6E8A082E")]
 	public interface IITAudioCDPlaylist : IITPlaylist
 	{

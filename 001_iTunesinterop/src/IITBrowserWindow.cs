@@ -10,7 +10,7 @@ namespace iTunes.interop
 	/// </summary>
 	[ComImport]
 	[Guid("C999F455-C4D5-4AA4-8277-F99753699974")]
-	[TypeLibType(4176)]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FHidden)]
 	public interface IITBrowserWindow : IITWindow
 	{
 		[DispId(1610743808)]

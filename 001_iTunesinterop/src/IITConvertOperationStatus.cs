@@ -9,7 +9,7 @@ namespace iTunes.interop
 	/// IITOperationStatus.
 	/// </summary>
 	[ComImport]
-	[TypeLibType(4176)]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FHidden)]
 	[Guid("7063AAF6-ABA0-493B-B4FC-920A9F105875")]
 	public interface IITConvertOperationStatus : IITOperationStatus
 	{

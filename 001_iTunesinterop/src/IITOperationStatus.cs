@@ -8,7 +8,7 @@ namespace iTunes.interop
 	/// Status of a long-running operation; both members are read only.
 	/// </summary>
 	[ComImport]
-	[TypeLibType(4176)]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FHidden)]
 	[Guid("99B56F87-E817-425A-AF24-8EC814410465")]
 	public interface IITOperationStatus
 	{

@@ -8,7 +8,7 @@ namespace iTunes.interop
 	/// inherited ones itself, in vtable order.
 	/// </summary>
 	[ComImport]
-	[TypeLibType(4176)]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FHidden)]
 	[Guid("2E247A50-7354-46A3-95FC-F13E4A2B2F4E")]
 	public interface IITPlaylist
 	{

@@ -8,7 +8,7 @@ namespace iTunes.interop
 	/// inherited ones itself, in vtable order.
 	/// </summary>
 	[ComImport]
-	[TypeLibType(4176)]
+	[TypeLibType(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FHidden)]
 	[Guid("20DEC1A8-287F-44BD-ABEC-6D383F683E91")]
 	public interface IITWindow
 	{
